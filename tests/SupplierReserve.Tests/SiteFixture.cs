@@ -29,15 +29,17 @@ namespace SupplierReserve.Tests
             while (!File.Exists(Path.Combine(Root, "run.sh"))) Root = Path.GetDirectoryName(Root);
             foreach (string file in new[] { "SupplierReserve.db", "SmsOutbox.txt", "OAOutbox.txt" }) File.Delete(AppData(file));
             site = Process.Start(new ProcessStartInfo("bash", Path.Combine(Root, "run.sh")) { WorkingDirectory = Root });
-            for (int i = 0; ; i++)
+            for (int i = 0; i < 180; i++)
             {
                 try
                 {
-                    if (Http.GetAsync("ReserveManage.aspx").Result.IsSuccessStatusCode) break;
+                    if (Http.GetAsync("ReserveManage.aspx").Result.IsSuccessStatusCode) return;
                 }
-                catch (AggregateException) when (i < 180) { }
+                catch (AggregateException) { }
                 Thread.Sleep(1000);
             }
+            Dispose();
+            throw new TimeoutException("站点没有启动");
         }
 
         public string AppData(string file) => Path.Combine(Root, "src", "App_Data", file);
