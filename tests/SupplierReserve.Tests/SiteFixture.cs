@@ -56,16 +56,15 @@ namespace SupplierReserve.Tests
         }
 
         /// <summary>按供应商页面的表单提交预约，可带上传文件（文件名, 内容）</summary>
-        public JsonNode Save(string date, string slot, string driverMobile, string supplier = "宁波华翔", string driverName = "赵六",
-            string carLicense = "沪A12345", params (string fileName, string text)[] files)
+        public JsonNode Save(string date, string slot, string driverMobile, string supplier = "宁波华翔", params (string fileName, string text)[] files)
         {
             var form = new MultipartFormDataContent();
             var fields = new Dictionary<string, string>
             {
                 ["action"] = "SaveDateReserve", ["formSupplierAddDate"] = date, ["formSupplierAddTimeIndex"] = slot,
                 ["formSupplierAddTimeSpan"] = "0" + slot + ":00-0" + slot + ":59", ["formSupplierAddSupplier"] = supplier,
-                ["formSupplierAddContact"] = "王五", ["formSupplierAddContactMoblie"] = "13800000000", ["formSupplierAddCarLicense"] = carLicense,
-                ["formSupplierAddCarType"] = "厢式货车", ["formSupplierAddDriverName"] = driverName,
+                ["formSupplierAddContact"] = "王五", ["formSupplierAddContactMoblie"] = "13800000000", ["formSupplierAddCarLicense"] = "沪A12345",
+                ["formSupplierAddCarType"] = "厢式货车", ["formSupplierAddDriverName"] = "赵六",
                 ["formSupplierAddDriverMoblie"] = driverMobile, ["formSupplierAddRemark"] = "测试",
             };
             foreach (var field in fields) form.Add(new StringContent(field.Value), field.Key);
