@@ -15,6 +15,7 @@ using System.Xml.Linq;
 
 XNamespace tempuri = "http://tempuri.org/";
 var notes = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "DeliveryNotes.json"))).RootElement;
+var outboxJson = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 var listener = new HttpListener();
 listener.Prefixes.Add(args[0]);
 listener.Start();
@@ -44,7 +45,7 @@ while (true)
                     sender = (string)body.Element(tempuri + "SenderName"),
                     title = (string)body.Element(tempuri + "title"),
                     content = (string)body.Element(tempuri + "content"),
-                }, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }) + Environment.NewLine);
+                }, outboxJson) + Environment.NewLine);
             }
             result = $"<{operation}Result xmlns:a=\"http://schemas.datacontract.org/2004/07/\"><a:ErrorInfo>{errorInfo}</a:ErrorInfo></{operation}Result>";
         }
