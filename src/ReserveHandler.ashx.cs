@@ -145,6 +145,10 @@ namespace SupplierReserve
             {
                 string requestxml = GetSenderInfo("wk", supplierName, applyTime);
                  strResult = XmlHttprequest("SendOA", EOSurlInfo.urltestOA, requestxml);
+                if (strResult.Contains("\"success\":\"false\""))
+                {
+                    return strResult;
+                }
             }
             else if (loginID == "wk")
             {
@@ -170,7 +174,7 @@ namespace SupplierReserve
 
             string loginID = context.Request.Params["loginID"];
             string queryDate = context.Request.Params["selectDate"];
-            string queryDateTrim = queryDate.Substring(0, queryDate.IndexOf('T'));
+            string queryDateTrim = queryDate.Split('T')[0];
             ResponseModel responseModel = new ResponseModel
             {
                 success = true,
@@ -292,7 +296,10 @@ namespace SupplierReserve
                     //获取文件路径+文件名
                     string fileName = System.IO.Path.GetFileName(fileCol[i].FileName);
                     string savePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(path, strdatedir + fileName));
-                    if (!savePath.StartsWith(System.IO.Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase))
+                    //服务器会执行的文件类型不保存到站点目录下
+                    string[] serverExtensions = { ".aspx", ".ashx", ".asmx", ".soap", ".rem", ".svc", ".xamlx" };
+                    if (!savePath.StartsWith(System.IO.Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase)
+                        || Array.IndexOf(serverExtensions, System.IO.Path.GetExtension(fileName).ToLowerInvariant()) >= 0)
                     {
                         continue;
                     }
@@ -331,7 +338,7 @@ namespace SupplierReserve
                                                   <SenderName>车辆到访预约程序</SenderName>
                                                   <toNameList>{sendName}</toNameList>
                                                   <title>司机预约审批提醒</title>
-                                                  <content>您有新的供应商：{supplierName} 司机于时间：{ applyTime} 的入厂申请待审批！请及时处理！</content>
+                                                  <content>您有新的供应商：{System.Security.SecurityElement.Escape(supplierName)} 司机于时间：{ applyTime} 的入厂申请待审批！请及时处理！</content>
                                                 </Send_Msg_To_OA>
                                               </soap:Body>
                                             </soap:Envelope>";
@@ -465,6 +472,10 @@ namespace SupplierReserve
                                 resultxml = string.Format(templateError, action,"请求失败！"+result+"！");
                             }
                         }
+                        else
+                        {
+                            resultxml = string.Format(templateError, action, "请求失败！服务未返回结果！");
+                        }
                     }
                     else
                     {
@@ -473,6 +484,7 @@ namespace SupplierReserve
                 }
                 catch (WebException ex)
                 { 
+                    if (ex.Response != null)
                     using (var stream = ex.Response.GetResponseStream())
                     {
                         using (var reader = new System.IO.StreamReader(stream))
@@ -483,6 +495,10 @@ namespace SupplierReserve
                         }
                     }
                     resultxml = string.Format(templateError, action, "调用服务出错！" + ex.Message + "！");
+                }
+                catch (Exception ex)
+                {
+                    resultxml = string.Format(templateError, action, "调用服务出错！" + ex.GetBaseException().Message + "！");
                 }
                 return resultxml;
             }

@@ -71,14 +71,20 @@ namespace SupplierReserve
                             RemoveCookie("errorinfo");
                             SetCookie("DSIMInfo", resultxml);
                         }
+                        else
+                        {
+                            RemoveCookie("DSIMInfo");
+                        }
                     }
                     else
                     {
+                        RemoveCookie("DSIMInfo");
                         SetCookie("errorinfo", "二维码识别失败！请重新扫描二维码！");
                     }
                 }//try
                 catch (Exception ex)
                 {
+                    RemoveCookie("DSIMInfo");
                     SetCookie("errorinfo", ex.Message);
                 }
             }

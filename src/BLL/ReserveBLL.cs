@@ -13,12 +13,11 @@ namespace SupplierReserve.BLL
         /// <returns></returns>
         internal static DataTable CheckDateReserveInfo(string currentDate)
         {
-            // The Chinese year, month and day markers become dashes, so a date written with them
-            // maps to dashes, with one trailing after the day.
-            string chromeFixDate = currentDate.Replace('年', '-').Replace('月', '-').Replace('日', '-');
-            // Everything from the first 'T' onward is dropped. Substring throws if the input has
-            // no 'T', because IndexOf then returns -1.
-            chromeFixDate = chromeFixDate.Substring(0, chromeFixDate.IndexOf('T'));
+            // The Chinese year and month markers become dashes and the day marker is dropped, so a
+            // date written with them maps to yyyy-MM-dd.
+            string chromeFixDate = currentDate.Replace('年', '-').Replace('月', '-').Replace("日", "");
+            // Everything from the first 'T' onward is dropped; a date without a 'T' stays whole.
+            chromeFixDate = chromeFixDate.Split('T')[0];
 
             DataTable checkTable = DAL.ReserveDAL.GetDateReserveInfo(chromeFixDate);
             return checkTable;

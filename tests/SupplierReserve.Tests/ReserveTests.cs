@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -30,8 +31,15 @@ namespace SupplierReserve.Tests
             string cookie = WebUtility.UrlDecode(known.Headers.GetValues("Set-Cookie").Single(c => c.StartsWith("DSIMInfo=")));
             Assert.Contains("\"DeliveryNo\": \"54X070407025\"", cookie);
 
-            var none = site.Http.GetAsync("SupplierReserve.aspx?disimID=abc").Result;
-            Assert.Contains(none.Headers.GetValues("Set-Cookie"), c => c.StartsWith("DSIMInfo=;") && c.Contains("expires=" + DateTime.UtcNow.AddDays(-1).ToString("ddd, dd MMM yyyy")));
+            bool Expired(HttpResponseMessage page) => page.Headers.GetValues("Set-Cookie").Any(c => c.StartsWith("DSIMInfo=;") && c.Contains("expires=" + DateTime.UtcNow.AddDays(-1).ToString("ddd, dd MMM yyyy")));
+            Assert.True(Expired(site.Http.GetAsync("SupplierReserve.aspx?disimID=abc").Result));
+
+            site.WithServiceDown(() =>
+            {
+                var failed = site.Http.Send(new HttpRequestMessage(HttpMethod.Get, "SupplierReserve.aspx?disimID=8346175") { Headers = { { "Cookie", "DSIMInfo=8346174" } } });
+                Assert.Contains(failed.Headers.GetValues("Set-Cookie"), c => c.StartsWith("errorinfo="));
+                Assert.True(Expired(failed));
+            });
         }
 
         [Fact]
@@ -50,6 +58,8 @@ namespace SupplierReserve.Tests
             var answer = site.Post("checkDateReserve", ("currentDate", day + "T00:00:00"));
             AssertOK(answer, "checkDateReserve");
             Assert.Equal("4", (string)answer["data"].AsArray().Single()["ReserveTimeIndex"]);
+            var chinese = site.Post("checkDateReserve", ("currentDate", DateTime.Parse(day).ToString("yyyy年MM月dd日")));
+            Assert.Equal("4", (string)chinese["data"].AsArray().Single()["ReserveTimeIndex"]);
 
             var missing = site.Post("checkDateReserve");
             Assert.Equal("false", (string)missing["success"]);
@@ -61,14 +71,14 @@ namespace SupplierReserve.Tests
         {
             site.AddOANames();
             string day = SiteFixture.Day(4), mobile = site.NewMobile();
-            AssertOK(site.Save(day, "2", mobile, supplier: "常州恒远"), "SendOA");
+            AssertOK(site.Save(day, "2", mobile, supplier: "常州恒远&精工"), "SendOA");
 
             var booking = site.Booking(day, "2");
             Assert.Equal("0", (string)booking["CheckStatue"]);
             Assert.Equal(mobile, (string)booking["DriverMoblie"]);
             var oa = site.Outbox("OAOutbox.txt").Last();
             Assert.Equal("采购张三", (string)oa["toName"]);
-            Assert.Contains("常州恒远", (string)oa["content"]);
+            Assert.Contains("常州恒远&精工", (string)oa["content"]);
             var sms = site.SmsTo(mobile).Single()["TemplateParam"];
             Assert.Equal("赵先生", (string)sms["driverName"]);
             Assert.StartsWith("已提交审批", (string)sms["message"]);
@@ -101,7 +111,7 @@ namespace SupplierReserve.Tests
         {
             site.AddOANames();
             string day = SiteFixture.Day(6);
-            site.Save(day, "1", site.NewMobile(), files: new[] { ("drawing.txt", "drawing"), ("../../escape.txt", "escape") });
+            site.Save(day, "1", site.NewMobile(), files: new[] { ("drawing.txt", "drawing"), ("../../escape.txt", "escape"), ("page.aspx", "page") });
             var files = site.Post("queryReserveFileInfo", ("reserveID", site.Booking(day, "1")["ReserveID"].ToString()))["data"].AsArray();
 
             Assert.Equal(2, files.Count);
@@ -142,6 +152,7 @@ namespace SupplierReserve.Tests
             Assert.Equal("0", States("cg"));
             Assert.Equal("1", States("wk"));
             Assert.Equal("0,1,2,5,6", States("manager"));
+            Assert.Equal(5, site.Post("queryReserveInfo", ("loginID", "manager"), ("selectDate", day))["data"].AsArray().Count);
         }
 
         [Fact]
@@ -212,6 +223,8 @@ namespace SupplierReserve.Tests
             var oa = site.Save(day, "1", site.NewMobile());
             Assert.Equal("SendOA", (string)oa["action"]);
             Assert.Equal("请求失败！收件人不能为空！", (string)oa["errorinfo"]);
+
+            site.WithServiceDown(() => Assert.Equal("调用服务出错！Connection refused！", (string)site.Save(day, "2", site.NewMobile())["errorinfo"]));
         }
 
         [Fact]

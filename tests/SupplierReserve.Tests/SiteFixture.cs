@@ -21,6 +21,7 @@ namespace SupplierReserve.Tests
         public readonly string Root;
         public readonly HttpClient Http = new HttpClient(new HttpClientHandler { UseCookies = false }) { BaseAddress = new Uri(Url) };
         private readonly Process site;
+        private Process restartedService;
         private int mobileSeed;
 
         public SiteFixture()
@@ -89,8 +90,30 @@ namespace SupplierReserve.Tests
 
         public List<JsonNode> SmsTo(string mobile) => Outbox("SmsOutbox.txt").Where(m => (string)m["PhoneNumber"] == mobile).ToList();
 
+        /// <summary>停掉送货单与 OA 服务替身做 action，之后重新启动它</summary>
+        public void WithServiceDown(Action action)
+        {
+            foreach (var p in Process.GetProcessesByName("dotnet").Where(p => File.ReadAllText($"/proc/{p.Id}/cmdline").Contains("EosService.dll")))
+            {
+                p.Kill();
+                p.WaitForExit();
+            }
+            try
+            {
+                action();
+            }
+            finally
+            {
+                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+                foreach (string arg in new[] { Path.Combine(Root, "stubs", "EosService", "bin", "EosService.dll"), "http://127.0.0.1:8100/", AppData("OAOutbox.txt") }) start.ArgumentList.Add(arg);
+                restartedService = Process.Start(start);
+                restartedService.StandardOutput.ReadLine(); // 替身开始监听后才打印第一行
+            }
+        }
+
         public void Dispose()
         {
+            restartedService?.Kill();
             site.Kill(true);
             site.WaitForExit();
         }
