@@ -291,13 +291,13 @@ namespace SupplierReserve
                     System.IO.Directory.CreateDirectory(path);
                 }
                 string strdatedir = DateTime.Now.ToString("yyyyMMddHHmmss");
+                //服务器会执行的文件类型不保存到站点目录下
+                string[] serverExtensions = { ".aspx", ".ashx", ".asmx", ".soap", ".rem", ".svc", ".xamlx" };
                 for (int i = 0; i < fileCol.Count; i++)
                 {
                     //获取文件路径+文件名
                     string fileName = System.IO.Path.GetFileName(fileCol[i].FileName);
                     string savePath = System.IO.Path.GetFullPath(System.IO.Path.Combine(path, strdatedir + fileName));
-                    //服务器会执行的文件类型不保存到站点目录下
-                    string[] serverExtensions = { ".aspx", ".ashx", ".asmx", ".soap", ".rem", ".svc", ".xamlx" };
                     if (!savePath.StartsWith(System.IO.Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase)
                         || Array.IndexOf(serverExtensions, System.IO.Path.GetExtension(fileName).ToLowerInvariant()) >= 0)
                     {
