@@ -37,7 +37,7 @@ namespace SupplierReserve.BLL
             DateTime selectDate = Convert.ToDateTime(formSupplierAddDate);
             // A later failure overwrites an earlier message, so at most one message comes back and
             // the date message wins. Convert.ToDateTime throws on unparseable text.
-            if(Convert.ToDateTime(formSupplierAddDate) < DateTime.Now.Date)
+            if(selectDate < DateTime.Now.Date)
             {
                 resultAny = "不允许选择已经过去的日期！";
             }
@@ -53,7 +53,7 @@ namespace SupplierReserve.BLL
         {
             //2019/7/13替换成2019-7-13
             string newFormSupplierAddDate = formSupplierAddDate.Replace('/', '-');
-            int insertResult = DAL.ReserveDAL.InseertDateReserveInfo(newFormSupplierAddDate, formSupplierAddTimeIndex, formSupplierAddTimeSpan,
+            int insertResult = DAL.ReserveDAL.InsertDateReserveInfo(newFormSupplierAddDate, formSupplierAddTimeIndex, formSupplierAddTimeSpan,
                     formSupplierAddSupplier, formSupplierAddContact, formSupplierAddContactMoblie, formSupplierAddCarLicense, formSupplierAddCarType, formSupplierAddDriverName, formSupplierAddDriverMoblie, formSupplierAddRemark);
 
             return insertResult;
@@ -123,7 +123,7 @@ namespace SupplierReserve.BLL
         /// <param name="reserveID"></param>
         internal static void RejectReserveInfo(string loginID, string reserveID)
         {
-            int status = 0;
+            int status = (int)Model.ReserveStatue.采购部审核中;
 
             // Any login other than "cg" or "wk" leaves status at 0, so the update writes 0
             // (purchasing review pending).
@@ -149,7 +149,7 @@ namespace SupplierReserve.BLL
         /// <param name="reserveID"></param>
         internal static void ApproveReserveInfo(string loginID, string reserveID)
         {
-            int status = 0;
+            int status = (int)Model.ReserveStatue.采购部审核中;
 
             // As with rejection, an unknown login writes status 0 rather than skipping the update.
             switch (loginID)
@@ -201,11 +201,11 @@ namespace SupplierReserve.BLL
             // The date is normalised the same way as on save, so the count query matches stored
             // rows.
             string newFormSupplierAddDate = formSupplierAddDate.Replace('/', '-');
-            int temp = DAL.ReserveDAL.GetDateReserveCount(newFormSupplierAddDate, formSupplierAddTimeIndex);
+            int reserveCount = DAL.ReserveDAL.GetDateReserveCount(newFormSupplierAddDate, formSupplierAddTimeIndex);
 
             // Any existing booking for the same date and slot blocks the request. The message asks
             // the user to refresh and pick again.
-            if(temp > 0)
+            if(reserveCount > 0)
             {
                 return "所选日期时间段已有预约！请刷新页面重新预约！";
             }

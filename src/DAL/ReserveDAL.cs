@@ -20,7 +20,7 @@ namespace SupplierReserve.DAL
                 NewParameter("@ReserveDate", sqlDate)).Tables[0];
         }
 
-        internal static int InseertDateReserveInfo(string formSupplierAddDate,
+        internal static int InsertDateReserveInfo(string formSupplierAddDate,
             string formSupplierAddTimeIndex,
             string formSupplierAddTimeSpan,
             string formSupplierAddSupplier,
@@ -33,7 +33,7 @@ namespace SupplierReserve.DAL
             string formSupplierAddRemark)
         {
             string sql = "insert into ReserveInfo(CheckStatue,ReserveDate,ReserveTimeIndex,ReserveTimeSpan,SupplierName,Contact,ContactMoblie,CarLicense,CarType,DriverName,DriverMoblie,Remark)values('0',@ReserveDate,@ReserveTimeIndex,@ReserveTimeSpan,@SupplierName,@Contact,@ContactMoblie,@CarLicense,@CarType,@DriverName,@DriverMoblie,@Remark) select @@IDENTITY";
-            int insertCount = Convert.ToInt32(SqlHelper.ExecuteScalar(SqlHelper.ConnectionString, CommandType.Text, sql,
+            int insertID = Convert.ToInt32(SqlHelper.ExecuteScalar(SqlHelper.ConnectionString, CommandType.Text, sql,
                 NewParameter("@ReserveDate", formSupplierAddDate),
                 NewParameter("@ReserveTimeIndex", formSupplierAddTimeIndex),
                 NewParameter("@ReserveTimeSpan", formSupplierAddTimeSpan),
@@ -45,7 +45,7 @@ namespace SupplierReserve.DAL
                 NewParameter("@DriverName", formSupplierAddDriverName),
                 NewParameter("@DriverMoblie", formSupplierAddDriverMoblie),
                 NewParameter("@Remark", formSupplierAddRemark)));
-            return insertCount;
+            return insertID;
         }
 
       
@@ -72,9 +72,9 @@ namespace SupplierReserve.DAL
             string strSql = @"SELECT STUFF(
             (SELECT distinct RTRIM(', ' + SendName)
             FROM SendOAName where SendType=@SendType FOR XML PATH('') ), 1, 2, '') AS CombinedNames";
-            object emailResult = SqlHelper.ExecuteScalar(SqlHelper.ConnectionString, CommandType.Text, strSql,
+            object sendNames = SqlHelper.ExecuteScalar(SqlHelper.ConnectionString, CommandType.Text, strSql,
                 NewParameter("@SendType", sendtype));
-            return emailResult.ToString();
+            return sendNames.ToString();
         }
 
         internal static void InsertOAName(string loginID, string OAName)
