@@ -121,7 +121,7 @@ namespace SupplierReserve
             string result = SendMsgByTelephone(driverMobile, TextMessage.TemplateCodeToDriver, JsonConvert.SerializeObject(messageObj));
             if (result != "OK"&& result!="true")
             {
-                strResult = string.Format(templateError, action, result); return strResult;
+                return string.Format(templateError, action, result);
             }
             strResult = string.Format(templateOK, action, "[]");
             return strResult;
@@ -162,7 +162,7 @@ namespace SupplierReserve
                 string result = SendMsgByTelephone(driverMobile, TextMessage.TemplateCodeToDriver, JsonConvert.SerializeObject(messageObj));
                 if (result != "OK"&& result!="true")
                 {
-                    strResult = string.Format(templateError, action, result); return strResult;
+                    return string.Format(templateError, action, result);
                 }
             }
             strResult = string.Format(templateOK, action, "[]");
@@ -194,7 +194,7 @@ namespace SupplierReserve
             string strResult = "";
             if (scanInfos.Length < 3)
             {
-                strResult = string.Format(templateError, action, "扫描二维码数据异常！请检查是否为送货单二维码！"); return strResult;
+                return string.Format(templateError, action, "扫描二维码数据异常！请检查是否为送货单二维码！");
             }
             int DSIM_ID = Convert.ToInt32(scanInfos[2]);
             string soapEnvelope = $@"<?xml version=""1.0"" encoding=""utf-8""?>
@@ -273,12 +273,12 @@ namespace SupplierReserve
             string formSupplierAddDriverMoblie = context.Request.Params["formSupplierAddDriverMoblie"];
             string formSupplierAddRemark = context.Request.Params["formSupplierAddRemark"];
             HttpFileCollection fileCol = context.Request.Files;
-            string result = ReserveBLL.CheckPhoneNumber(formSupplierAddContactMoblie, formSupplierAddDriverMoblie, formSupplierAddDate);
-            string result2 = ReserveBLL.CheckTime(formSupplierAddDate, formSupplierAddTimeIndex);
+            string phoneResult = ReserveBLL.CheckPhoneNumber(formSupplierAddContactMoblie, formSupplierAddDriverMoblie, formSupplierAddDate);
+            string timeResult = ReserveBLL.CheckTime(formSupplierAddDate, formSupplierAddTimeIndex);
             int insertID = 0;
-            if (!string.IsNullOrEmpty(result) || !string.IsNullOrEmpty(result2))
+            if (!string.IsNullOrEmpty(phoneResult) || !string.IsNullOrEmpty(timeResult))
             {
-                return string.Format(templateError, action, result + result2);
+                return string.Format(templateError, action, phoneResult + timeResult);
             }
             else
             {
@@ -318,10 +318,10 @@ namespace SupplierReserve
                     carLicense = CarLicenseEncrypt(formSupplierAddCarLicense),
                     message = "已提交审批。请在收到审批通过短信后按时入厂！谢谢您的配合！"//发送给司机的短信
                 };
-                string result3 = SendMsgByTelephone(formSupplierAddDriverMoblie, TextMessage.TemplateCodeToDriver, JsonConvert.SerializeObject(messageObj));
-                if (result3 != "OK" && result3 != "true")
+                string smsResult = SendMsgByTelephone(formSupplierAddDriverMoblie, TextMessage.TemplateCodeToDriver, JsonConvert.SerializeObject(messageObj));
+                if (smsResult != "OK" && smsResult != "true")
                 {
-                    strResult = string.Format(templateError, action, result3); return strResult;
+                    return string.Format(templateError, action, smsResult);
                 }
                 return strResult;
             }
@@ -347,8 +347,7 @@ namespace SupplierReserve
 
         public string NameEncrypt(string name)
         {
-            var tmpName = name.Substring(0, 1) + "先生";
-            return tmpName;
+            return name.Substring(0, 1) + "先生";
         }
 
         public string CarLicenseEncrypt(string carLicense)
@@ -416,7 +415,7 @@ namespace SupplierReserve
             string currentDate = context.Request.Params["currentDate"];
             if (string.IsNullOrEmpty(currentDate))
             {
-                strResult = string.Format(templateError, action, "请求异常！日期不能为空！"); return strResult;
+                return string.Format(templateError, action, "请求异常！日期不能为空！");
             }
             DataTable datereserve = ReserveBLL.CheckDateReserveInfo(currentDate);
             strResult = string.Format(templateOK, action, JsonConvert.SerializeObject(datereserve));
@@ -425,7 +424,7 @@ namespace SupplierReserve
 
         public string XmlHttprequest(string action, string url, string requestxml)
         {
-            string resultxml = null;
+            string strResult = null;
             using (var client = new HttpClient())
             {
                 try
@@ -446,40 +445,40 @@ namespace SupplierReserve
                         nsmgr.AddNamespace("temp", "http://tempuri.org/");
                         nsmgr.AddNamespace("a", "http://schemas.datacontract.org/2004/07/");
 
-                        XmlNode resultNodes;
+                        XmlNode resultNode;
                         if(action=="SendOA")
                         {
-                             resultNodes = xmlDoc.SelectSingleNode("/s:Envelope/s:Body/temp:Send_Msg_To_OAResponse/temp:Send_Msg_To_OAResult/a:ErrorInfo", nsmgr);
+                             resultNode = xmlDoc.SelectSingleNode("/s:Envelope/s:Body/temp:Send_Msg_To_OAResponse/temp:Send_Msg_To_OAResult/a:ErrorInfo", nsmgr);
                         }
                         else if (action == "QueryLabel")
                         {
-                             resultNodes = xmlDoc.SelectSingleNode("/s:Envelope/s:Body/temp:Query_Delivery_Info_By_Scan_DSIMResponse/temp:Query_Delivery_Info_By_Scan_DSIMResult", nsmgr);
+                             resultNode = xmlDoc.SelectSingleNode("/s:Envelope/s:Body/temp:Query_Delivery_Info_By_Scan_DSIMResponse/temp:Query_Delivery_Info_By_Scan_DSIMResult", nsmgr);
                         }
                         else
                         {
-                             resultNodes = null;
+                             resultNode = null;
                         }
                         
-                        if (resultNodes != null)
+                        if (resultNode != null)
                         {
-                            string result = resultNodes.InnerText;
+                            string result = resultNode.InnerText;
                             if(result=="发送信息成功")
                             {
-                                resultxml = string.Format(templateOK, action,"[]");
+                                strResult = string.Format(templateOK, action,"[]");
                             }
                             else
                             {
-                                resultxml = string.Format(templateError, action,"请求失败！"+result+"！");
+                                strResult = string.Format(templateError, action,"请求失败！"+result+"！");
                             }
                         }
                         else
                         {
-                            resultxml = string.Format(templateError, action, "请求失败！服务未返回结果！");
+                            strResult = string.Format(templateError, action, "请求失败！服务未返回结果！");
                         }
                     }
                     else
                     {
-                        resultxml = string.Format(templateError, action, "请求失败！" + resultXML + "！"); return resultxml;
+                        return string.Format(templateError, action, "请求失败！" + resultXML + "！");
                     }
                 }
                 catch (WebException ex)
@@ -491,16 +490,16 @@ namespace SupplierReserve
                         {
                             string errorText = reader.ReadToEnd();
                             // 处理错误响应
-                            resultxml = string.Format(templateError, action, "HTTP 500 错误: " + errorText);
+                            strResult = string.Format(templateError, action, "HTTP 500 错误: " + errorText);
                         }
                     }
-                    resultxml = string.Format(templateError, action, "调用服务出错！" + ex.Message + "！");
+                    strResult = string.Format(templateError, action, "调用服务出错！" + ex.Message + "！");
                 }
                 catch (Exception ex)
                 {
-                    resultxml = string.Format(templateError, action, "调用服务出错！" + ex.GetBaseException().Message + "！");
+                    strResult = string.Format(templateError, action, "调用服务出错！" + ex.GetBaseException().Message + "！");
                 }
-                return resultxml;
+                return strResult;
             }
         }
 
