@@ -483,7 +483,6 @@ namespace SupplierReserve
                 }
                 catch (WebException ex)
                 { 
-                    if (ex.Response != null)
                     using (var stream = ex.Response.GetResponseStream())
                     {
                         using (var reader = new System.IO.StreamReader(stream))
